@@ -37,7 +37,7 @@ public class PlayerMovement : MonoBehaviour
                     pos.x = currentCubeTransform.position.x;
                     pos.z = currentCubeTransform.position.z;
                     transform.position = pos;
-                    transform.transform.rotation = currentCubeTransform.rotation;
+                    transform.rotation = currentCubeTransform.rotation;
                 }
             }
             transform.RotateAround(point, axis, deltaAngle);
