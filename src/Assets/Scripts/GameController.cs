@@ -25,7 +25,7 @@ public class GameController : MonoBehaviour
     private float cubeDiagonalLength;
     private float cubeLength;
     private Vector3 playerLocalScale;
-    private Vector3 cubelocalScale;
+    private Vector3 cubeLocalScale;
     private Vector3 wallLocalScale;
 
     private ArrayList list = new ArrayList();
@@ -104,7 +104,7 @@ public class GameController : MonoBehaviour
         cubeLength = cubeDiagonalLength * Mathf.Pow(2, 0.5f) / 2f;
 
         playerLocalScale = new Vector3(cubeLength, cubeLength, cubeLength);
-        cubelocalScale = new Vector3(cubeLength, 0.382f * cubeLength, cubeLength);
+        cubeLocalScale = new Vector3(cubeLength, 0.382f * cubeLength, cubeLength);
         wallLocalScale = new Vector3(cubeLength, 1.382f * cubeLength, cubeLength);
     }
 
@@ -196,7 +196,7 @@ public class GameController : MonoBehaviour
             else
             {
                 rectGameOb = currentCreateRow % 2 != 0 ? Instantiate(_cubePrefab[1]) : Instantiate(_cubePrefab[0]);
-                rectGameOb.transform.localScale = cubelocalScale;
+                rectGameOb.transform.localScale = cubeLocalScale;
                 rectGameOb.name = currentCreateRow + "_" + i + "_cube";
                 rectGameOb.tag = "Cube";
                 if (x < cubeMinX)

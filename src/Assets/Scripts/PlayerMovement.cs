@@ -5,7 +5,7 @@ public class PlayerMovement : MonoBehaviour
     public GameObject _gamePanel;
     public GameObject _gameOverPanel;
     private bool isRotating;
-    private readonly float _rotateSpeed = 360f;
+    private readonly float rotateSpeed = 360f;
     private readonly float maxRotateAngle = 90f;
     private float currentRotateAngle;
     private Direction direction;
@@ -21,7 +21,7 @@ public class PlayerMovement : MonoBehaviour
     {
         if (isRotating && direction != Direction.None)
         {
-            float deltaAngle = _rotateSpeed * Time.fixedDeltaTime;
+            float deltaAngle = rotateSpeed * Time.fixedDeltaTime;
             currentRotateAngle += deltaAngle;
             if (currentRotateAngle > maxRotateAngle)
             {
