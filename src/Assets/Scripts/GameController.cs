@@ -28,7 +28,7 @@ public class GameController : MonoBehaviour
     private Vector3 cubeLocalScale;
     private Vector3 wallLocalScale;
 
-    private ArrayList list = new ArrayList();
+    private ArrayList rows = new ArrayList();
     private int currentCreateRow;
     private int currentPlayerRow;
     private int currentDeleteRow;
@@ -72,29 +72,29 @@ public class GameController : MonoBehaviour
         float w = Screen.width;
         float h = Screen.height;
 
-        Vector3 imagePos = new Vector3(0f, h, 0f);
-        Ray ray = Camera.main.ScreenPointToRay(imagePos);
-        if (Physics.Raycast(ray, out RaycastHit hits, 100f))
+        Vector3 screenPoint = new Vector3(0f, h, 0f);
+        Ray ray = Camera.main.ScreenPointToRay(screenPoint);
+        if (Physics.Raycast(ray, out RaycastHit hit, 100f))
         {
-            LT = hits.point;
+            LT = hit.point;
         }
-        imagePos = new Vector3(0, 0, 0);
-        ray = Camera.main.ScreenPointToRay(imagePos);
-        if (Physics.Raycast(ray, out hits, 100f))
+        screenPoint = new Vector3(0, 0, 0);
+        ray = Camera.main.ScreenPointToRay(screenPoint);
+        if (Physics.Raycast(ray, out hit, 100f))
         {
-            LB = hits.point;
+            LB = hit.point;
         }
-        imagePos = new Vector3(w, h, 0);
-        ray = Camera.main.ScreenPointToRay(imagePos);
-        if (Physics.Raycast(ray, out hits, 100f))
+        screenPoint = new Vector3(w, h, 0);
+        ray = Camera.main.ScreenPointToRay(screenPoint);
+        if (Physics.Raycast(ray, out hit, 100f))
         {
-            RT = hits.point;
+            RT = hit.point;
         }
-        imagePos = new Vector3(w, 0, 0);
-        ray = Camera.main.ScreenPointToRay(imagePos);
-        if (Physics.Raycast(ray, out hits, 100f))
+        screenPoint = new Vector3(w, 0, 0);
+        ray = Camera.main.ScreenPointToRay(screenPoint);
+        if (Physics.Raycast(ray, out hit, 100f))
         {
-            RB = hits.point;
+            RB = hit.point;
         }
     }
 
@@ -119,7 +119,7 @@ public class GameController : MonoBehaviour
     private void SetPlayer()
     {
         currentPlayerRow = (int)Mathf.Min(3, 0.2f * verticalCount);
-        GameObject[] arr = list[currentPlayerRow] as GameObject[];
+        GameObject[] arr = rows[currentPlayerRow] as GameObject[];
         GameObject gameObj = arr[(int)(0.5f * arr.Length)];
         _player.localScale = playerLocalScale;
         Vector3 playerPos = gameObj.transform.position;
@@ -226,7 +226,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        list.Add(gameObjects);
+        rows.Add(gameObjects);
         currentCreateRow++;
     }
     /// <summary>
@@ -234,12 +234,12 @@ public class GameController : MonoBehaviour
     /// </summary>
     private void DeleteOneRow()
     {
-        GameObject[] arr = list[0] as GameObject[];
+        GameObject[] arr = rows[0] as GameObject[];
         foreach (GameObject gameObject in arr)
         {
             gameObject.AddComponent<CubeMovement>().Move();
         }
-        list.RemoveAt(0);
+        rows.RemoveAt(0);
         currentDeleteRow++;
     }
     public void RestartGame()
