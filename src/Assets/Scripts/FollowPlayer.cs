@@ -12,9 +12,9 @@ public class FollowPlayer : MonoBehaviour
 
     private void LateUpdate()
     {
-        Vector3 back = _player.position + relativeDistance;
-        back.x = transform.position.x;
-        back.y = relativeDistance.y;
-        transform.position = back;
+        Vector3 position = _player.position + relativeDistance;
+        position.x = transform.position.x;
+        position.y = relativeDistance.y;
+        transform.position = position;
     }
 }
