@@ -1,4 +1,4 @@
-// The start: builds the game's scene through the Unity stand-in in stubs/ and plays it on typed taps.
+// The console host: builds the game's scene through the Unity stand-in in stubs/ and plays it on typed taps.
 using System;
 using System.Linq;
 using System.Text;

@@ -11,7 +11,7 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        /// <summary>What builds each scene of the build, by its index: the start fills it.</summary>
+        /// <summary>What builds each scene of the build, by its index: the console host fills it.</summary>
         public static readonly Dictionary<int, Action> scenesInBuild = new Dictionary<int, Action>();
         internal static Scene active;
         internal static int? pending;

@@ -1,4 +1,4 @@
-// A stand-in for the Unity engine, not Unity: only what the game's scripts and its start call, kept plain
+// A stand-in for the Unity engine, not Unity: only what the game's scripts and its console host call, kept plain
 // so that the scripts build and run unchanged: objects, time, messages, box physics.
 using System;
 using System.Collections.Generic;
@@ -239,7 +239,7 @@ public static class Physics
     }
 }
 
-// The stand-in's own loop: the scene's objects and one fixed step of time, for the start to call.
+// The stand-in's own loop: the scene's objects and one fixed step of time, for the console host to call.
 public static class Engine
 {
     public static readonly List<GameObject> Objects = new List<GameObject>();

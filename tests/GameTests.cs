@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Each test builds the scene with the start's own code and plays it through the stand-in's time.
+// Each test builds the scene with the console host's own code and plays it through the stand-in's time.
 public class GameTests : IDisposable
 {
     public GameTests()
